@@ -70,11 +70,11 @@ namespace BingExplorer.Services
             return XElement.Load(e.Result)
                 // for each: item > element
                 .Descendants("item")
-                .Select(ec => new BingImage(
-                    ec.Element("title").Value,
-                    ec.Element("author").Value,
-                    ec.Element("link").Value,
-                    (DateTime)ec.Element("pubDate")))
+                .Select(item => new BingImage(
+                    item.Element("title").Value,
+                    item.Element("author").Value,
+                    item.Element("link").Value,
+                    (DateTime)item.Element("pubDate")))
                 .ToArray();
         }
 

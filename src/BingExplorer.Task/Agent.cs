@@ -50,9 +50,9 @@ namespace BingExplorer.Task
             if (e.Error == null)
             {
                 Uri imageUri = new Uri(e.Images.ElementAt((new Random(Environment.TickCount)).Next(0, e.Images.Count())).Thumbnail);
-                WebClient w = new WebClient();
-                w.OpenReadCompleted += Image_OpenReadCompleted;
-                w.OpenReadAsync(imageUri);
+                WebClient webClient = new WebClient();
+                webClient.OpenReadCompleted += Image_OpenReadCompleted;
+                webClient.OpenReadAsync(imageUri);
             }
             else
             {
