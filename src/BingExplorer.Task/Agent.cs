@@ -38,7 +38,7 @@ namespace BingExplorer.Task
             }
         }
 
-        protected override void OnInvoke(Microsoft.Phone.Scheduler.ScheduledTask task)
+        protected override void OnInvoke(ScheduledTask task)
         {
             BingImagesClient client = new BingImagesClient();
             client.LoadCompleted += client_LoadCompleted;
